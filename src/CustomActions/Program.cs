@@ -130,7 +130,7 @@ namespace CustomActions
                         break;
 
                     case "DecrementToolsCU":
-                        _Helper.DecrementTools(operation[2]);
+                        _Helper.DecrementToolsCU(operation[2]);
                         break;
 
                     case "ComRegister":
