@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
@@ -1041,9 +1042,7 @@ namespace CustomActions
                 PathFile.Append("/samples/");
                 PathFile.Append(SampleFile);
 
-                UriBuilder downloadPath = new UriBuilder();
-                downloadPath.Scheme = Uri.UriSchemeHttps;
-                downloadPath.Host = "downloads.examplesoft.example";
+                UriBuilder downloadPath = new UriBuilder(ConfigurationManager.AppSettings["SampleServer"]);
                 downloadPath.Path = PathFile.ToString();
 
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(downloadPath.Uri);
