@@ -883,8 +883,12 @@ namespace CustomActions
 
         }
 
+        /// <summary>
+        /// If the Shell Util has to be run show exit code on error
+        /// </summary>
         public void CheckExitCode(int Code, string Util, string otherinfo)
         {
+            MessageBox.Show(String.Format("Utility \"{0}:{2}\" exited with {1}.", Util, Code, otherinfo));
         }
         public bool IsWindows8()
         {
@@ -1005,6 +1009,22 @@ namespace CustomActions
 
         internal void ComRegister(string product, string directory, string version, bool register)
         {
+            string RegAsm = Environment.GetEnvironmentVariable("windir") + @"\Microsoft.NET\Framework\v4.0.30319\RegAsm.exe";
+
+            if (!File.Exists(RegAsm))
+                return;
+
+            foreach (string Dll in Directory.GetFiles(directory, "*.dll"))
+            {
+                Process p = new Process();
+                ProcessStartInfo pStart = new ProcessStartInfo(RegAsm);
+                pStart.Arguments = string.Format(register ? @"""{0}"" /codebase /silent" : @"""{0}"" /unregister /silent", Dll);
+                p.StartInfo = pStart;
+                p.Start();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    CheckExitCode(p.ExitCode, RegAsm, product + " " + version + ": " + Dll);
+            }
         }
 
         void InstallProc_OutputDataReceived(object sender, DataReceivedEventArgs e)
