@@ -29,10 +29,10 @@ namespace CustomActions.Tests
             Directory.CreateDirectory(Dir);
             Exe = Path.Combine(Dir, "CustomActions.exe");
             File.Copy(Path.Combine(built, "CustomActions.exe"), Exe);
-            string config = File.ReadAllText(Path.Combine(built, "CustomActions.exe.config"));
+            XDocument config = XDocument.Load(Path.Combine(built, "CustomActions.exe.config"));
             if (sampleServer != null)
-                config = config.Replace("https://downloads.examplesoft.example", sampleServer);
-            File.WriteAllText(Exe + ".config", config);
+                config.Descendants("add").Single(a => (string)a.Attribute("key") == "SampleServer").SetAttributeValue("value", sampleServer);
+            config.Save(Exe + ".config");
 
             Stubs = built;
             while (!Directory.Exists(Path.Combine(Stubs, "stubs")))
@@ -50,6 +50,7 @@ namespace CustomActions.Tests
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + (a.EndsWith("\\") ? "\\\"" : "\""))));
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "reg");
             start.EnvironmentVariables["HOME"] = Path.Combine(Dir, "home");
@@ -90,7 +91,7 @@ namespace CustomActions.Tests
                 }
                 if (!p.HasExited)
                     p.Kill();
-                Assert.True(shown, "no box titled \"" + title + "\" was shown");
+                Assert.True(shown, "no box titled \"" + title + "\" was shown; " + (p.HasExited ? "exit " + p.ExitCode + ": " + p.StandardOutput.ReadToEnd() : ""));
             }
         }
 
