@@ -91,7 +91,7 @@ namespace CustomActions.Tests
                 }
                 if (!p.HasExited)
                     p.Kill();
-                Assert.True(shown, "no box titled \"" + title + "\" was shown; " + (p.HasExited ? "exit " + p.ExitCode + ": " + p.StandardOutput.ReadToEnd() : ""));
+                Assert.True(shown, "no box titled \"" + title + "\" was shown; " + (p.HasExited ? "exit " + p.ExitCode + ": " + p.StandardError.ReadToEnd() : ""));
             }
         }
 
