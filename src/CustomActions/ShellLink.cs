@@ -50,7 +50,7 @@ namespace CustomActions
                 {
                     long start = reader.BaseStream.Position;
                     int size = reader.ReadInt32();
-                    reader.BaseStream.Position = start + 16;
+                    reader.BaseStream.Position = start + 16;   // LocalBasePathOffset
                     reader.BaseStream.Position = start + reader.ReadInt32();
                     List<byte> path = new List<byte>();
                     for (byte b = reader.ReadByte(); b != 0; b = reader.ReadByte())
