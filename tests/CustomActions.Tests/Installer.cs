@@ -65,6 +65,7 @@ namespace CustomActions.Tests
             using (Process p = Start(args))
             {
                 var output = p.StandardOutput.ReadToEndAsync();
+                p.StandardError.ReadToEndAsync();   // drained, so that a child writing much to it can't block
                 if (!p.WaitForExit((int)TimeLimit.TotalMilliseconds))
                 {
                     p.Kill();
