@@ -883,9 +883,6 @@ namespace CustomActions
 
         }
 
-        /// <summary>
-        /// If the Shell Util has to be run show exit code on error
-        /// </summary>
         public void CheckExitCode(int Code, string Util, string otherinfo)
         {
             MessageBox.Show(String.Format("Utility \"{0}:{2}\" exited with {1}.", Util, Code, otherinfo));
@@ -1016,11 +1013,7 @@ namespace CustomActions
 
             foreach (string Dll in Directory.GetFiles(directory, "*.dll"))
             {
-                Process p = new Process();
-                ProcessStartInfo pStart = new ProcessStartInfo(RegAsm);
-                pStart.Arguments = string.Format(register ? @"""{0}"" /codebase /silent" : @"""{0}"" /unregister /silent", Dll);
-                p.StartInfo = pStart;
-                p.Start();
+                Process p = Process.Start(RegAsm, string.Format(register ? @"""{0}"" /codebase /silent" : @"""{0}"" /unregister /silent", Dll));
                 p.WaitForExit();
                 if (p.ExitCode != 0)
                     CheckExitCode(p.ExitCode, RegAsm, product + " " + version + ": " + Dll);
