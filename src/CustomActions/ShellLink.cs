@@ -37,7 +37,7 @@ namespace CustomActions
                 Target = "";
                 for (char c = reader.ReadChar(); c != 0; c = reader.ReadChar())
                     Target += c;
-                reader.ReadByte();
+                reader.ReadByte();                                  // empty common path suffix
                 Description = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
                 WorkingDirectory = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
             }
