@@ -1073,7 +1073,7 @@ namespace CustomActions
                 HttpWebResponse webResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 
 
-                if (webResponse.StatusCode == HttpStatusCode.OK)
+                if (webResponse.StatusCode == HttpStatusCode.OK || webResponse.StatusCode == HttpStatusCode.PartialContent)
                 {
 
                     Stream respStream = webResponse.GetResponseStream();
@@ -1083,7 +1083,15 @@ namespace CustomActions
                     if (TotalBytes == 0)
                         TotalBytes = webResponse.ContentLength;
 
-                    while ((TotalBytes - DownloadedBytes) > 0 && QuitTime == false)
+                    // A server that ignores the range sends the whole file again.
+                    if (webResponse.StatusCode == HttpStatusCode.OK && DownloadedBytes > 0)
+                    {
+                        outStream.Close();
+                        outStream = new FileStream(SaveFilename, FileMode.Create);
+                        DownloadedBytes = 0;
+                    }
+
+                    while (((TotalBytes - DownloadedBytes) > 0 || TotalBytes < 0) && QuitTime == false)
                     {
                         bytesRead = respStream.Read(buffer, 0, buffer.Length);
                         if (bytesRead > 0)
@@ -1094,6 +1102,10 @@ namespace CustomActions
                             outStream.Flush();
                             Application.DoEvents();
                         }
+                        else if (TotalBytes < 0)
+                            break;
+                        else
+                            throw new IOException("The connection was closed before the whole file arrived.");
                     }
                     if (QuitTime)
                         httpWebRequest.Abort();
