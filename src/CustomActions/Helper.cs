@@ -383,9 +383,9 @@ namespace CustomActions
         }
         public void UninstallHelp2012(string ProductName, bool MainDocs)
         {
-            string HelpLibraryManager = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Microsoft Help Viewer\v1.0\HelpLibManager.exe";
-
-            HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
+            string HelpLibraryManager = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Microsoft Help Viewer\v2.0\HlpCtntMgr.exe";
+            if (!File.Exists(HelpLibraryManager))
+                HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
 
 
             if (MainDocs)
@@ -398,7 +398,7 @@ namespace CustomActions
                 if (File.Exists(HelpLibraryManager))
                 {
 
-                    pStart.Arguments = @"/product VS /version 100 /locale en-us /uninstall /silent /vendor ""Dart Communications"" /mediaBookList ""Dart Communications Product Page"" /productName ""Dart Communications""";
+                    pStart.Arguments = @"/operation uninstall /catalogName VisualStudio11 /locale en-us /silent /vendor ""Dart Communications"" /booklist ""Dart Communications Product Page"" /productName ""Dart Communications"" /wait 0";
 
                     p.StartInfo = pStart;
                     p.Start();
