@@ -509,7 +509,7 @@ namespace CustomActionsExe
 
                 HttpWebResponse DartResponse = (HttpWebResponse)DartRequest.GetResponse();
 
-                if (DartResponse.StatusCode == HttpStatusCode.OK)
+                if (DartResponse.StatusCode == HttpStatusCode.OK || DartResponse.StatusCode == HttpStatusCode.PartialContent)
                 {
                     Stream st = DartResponse.GetResponseStream();
 
@@ -521,7 +521,15 @@ namespace CustomActionsExe
                     if (TotalBytes == 0)
                         TotalBytes = DartResponse.ContentLength;
 
-                    while ((TotalBytes - DownloadedBytes > 0) && !QuitTime)
+                    // A server that ignores the range sends the whole file again
+                    if (DartResponse.StatusCode == HttpStatusCode.OK && DownloadedBytes > 0)
+                    {
+                        FS.Close();
+                        FS = new FileStream(SaveFilename, FileMode.Create);
+                        DownloadedBytes = 0;
+                    }
+
+                    while ((TotalBytes - DownloadedBytes > 0 || TotalBytes < 0) && !QuitTime)
                     {
                         // Length == number of bytes read
                         bytesRead = st.Read(buffer, 0, buffer.Length);
@@ -535,6 +543,15 @@ namespace CustomActionsExe
 
                             FS.Flush();
                             Application.DoEvents(); // DoEvents prevents the Form from freezing after a while
+                        }
+                        else if (TotalBytes < 0)
+                        {
+                            // No length was announced: the file ends with the connection
+                            break;
+                        }
+                        else
+                        {
+                            throw new IOException("The connection was closed before the whole file arrived.");
                         }
                     }
 
