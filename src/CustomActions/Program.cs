@@ -43,7 +43,7 @@ namespace CustomActions
         /// <summary>
         /// Arguments are read from index 1 because this path has no step name; operation[0] is
         /// whatever Main did not recognise as "Install". Any failure, including too few arguments,
-        /// is swallowed so removal always continues silently.
+        /// ends the removal and shows the error box.
         /// </summary>
         public void Uninstall(string[] operation)
         {
@@ -55,8 +55,9 @@ namespace CustomActions
                 _Helper.Uninstall(operation[1]);
                 _Helper.ComRegister(operation[1], operation[3], operation[2], false);
             }
-            catch
+            catch (Exception e)
             {
+                _Helper.ShowError(string.Join(Environment.NewLine, operation) + Environment.NewLine + e.ToString());
             }
         }
 
