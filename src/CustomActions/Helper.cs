@@ -169,11 +169,11 @@ namespace CustomActions
         public void ShowError(string Message)
         {
             StringBuilder text = new StringBuilder();
-            text.Append(string.Format("An error has occured during the install or uninstall:\r\n"));
+            text.Append("An error has occured during the install or uninstall:\r\n");
 
             text.Append(Message);
             text.AppendLine();
-            text.AppendLine(string.Format("Please report this to Examplesoft:\r\nPhone: 555-0100\r\nEmail: support@examplesoft.example"));
+            text.AppendLine("Please report this to Examplesoft:\r\nPhone: 555-0100\r\nEmail: support@examplesoft.example");
             System.Windows.Forms.MessageBox.Show(text.ToString(), "An Error occured", MessageBoxButtons.OK, MessageBoxIcon.Stop);
         }
 
@@ -375,7 +375,7 @@ namespace CustomActions
 
                     p.StartInfo = pStart;
                     p.Start();
-                    p.WaitForExit(); ;
+                    p.WaitForExit();
                 }
             }
             UninstallHelp2010(ProductName);
@@ -402,7 +402,7 @@ namespace CustomActions
 
                     p.StartInfo = pStart;
                     p.Start();
-                    p.WaitForExit(); ;
+                    p.WaitForExit();
                 }
             }
             UninstallHelp2012(ProductName);
@@ -447,7 +447,7 @@ namespace CustomActions
 
                 p.StartInfo = pStart;
                 p.Start();
-                p.WaitForExit(); ;
+                p.WaitForExit();
             }
 
 
@@ -487,7 +487,7 @@ namespace CustomActions
 
                 p.StartInfo = pStart;
                 p.Start();
-                p.WaitForExit(); ;
+                p.WaitForExit();
             }
 
 
