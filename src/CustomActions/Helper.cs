@@ -418,20 +418,20 @@ namespace CustomActions
 
             HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
 
-            Process[] runing;
+            Process[] running;
 
-            runing = Process.GetProcessesByName("HelpLibManager");
-            while (runing.Length > 0)
+            running = Process.GetProcessesByName("HelpLibManager");
+            while (running.Length > 0)
             {
 
-                DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                            "Help Library Manager is running",
                                            MessageBoxButtons.RetryCancel,
                                            MessageBoxIcon.Exclamation,
                                            MessageBoxDefaultButton.Button1);
-                if (mbb == DialogResult.Cancel)
+                if (result == DialogResult.Cancel)
                     return;
-                runing = Process.GetProcessesByName("HelpLibManager");
+                running = Process.GetProcessesByName("HelpLibManager");
             }
 
 
@@ -461,20 +461,20 @@ namespace CustomActions
                 HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
             }
 
-            Process[] runing;
-            runing = Process.GetProcessesByName("HlpCtntMgr");
+            Process[] running;
+            running = Process.GetProcessesByName("HlpCtntMgr");
             
-            while (runing.Length > 0)
+            while (running.Length > 0)
             {
 
-                DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                            "Help Library Manager is running",
                                            MessageBoxButtons.RetryCancel,
                                            MessageBoxIcon.Exclamation,
                                            MessageBoxDefaultButton.Button1);
-                if (mbb == DialogResult.Cancel)
+                if (result == DialogResult.Cancel)
                     return;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                running = Process.GetProcessesByName("HlpCtntMgr");
             }
 
             if (File.Exists(HelpLibraryManager))
@@ -500,20 +500,20 @@ namespace CustomActions
                 HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
             }
 
-            Process[] runing;
-            runing = Process.GetProcessesByName("HlpCtntMgr");
+            Process[] running;
+            running = Process.GetProcessesByName("HlpCtntMgr");
 
-            while (runing.Length > 0)
+            while (running.Length > 0)
             {
 
-                DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                            "Help Library Manager is running",
                                            MessageBoxButtons.RetryCancel,
                                            MessageBoxIcon.Exclamation,
                                            MessageBoxDefaultButton.Button1);
-                if (mbb == DialogResult.Cancel)
+                if (result == DialogResult.Cancel)
                     return;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                running = Process.GetProcessesByName("HlpCtntMgr");
             }
 
 
@@ -541,20 +541,20 @@ namespace CustomActions
                 HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
             }
 
-            Process[] runing;
-            runing = Process.GetProcessesByName("HlpCtntMgr");
+            Process[] running;
+            running = Process.GetProcessesByName("HlpCtntMgr");
 
-            while (runing.Length > 0)
+            while (running.Length > 0)
             {
 
-                DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                            "Help Library Manager is running",
                                            MessageBoxButtons.RetryCancel,
                                            MessageBoxIcon.Exclamation,
                                            MessageBoxDefaultButton.Button1);
-                if (mbb == DialogResult.Cancel)
+                if (result == DialogResult.Cancel)
                     return;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                running = Process.GetProcessesByName("HlpCtntMgr");
             }
 
             if (File.Exists(HelpLibraryManager))
@@ -582,20 +582,20 @@ namespace CustomActions
                 HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
             }
 
-            Process[] runing;
-            runing = Process.GetProcessesByName("HlpCtntMgr");
+            Process[] running;
+            running = Process.GetProcessesByName("HlpCtntMgr");
 
-            while (runing.Length > 0)
+            while (running.Length > 0)
             {
 
-                DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                            "Help Library Manager is running",
                                            MessageBoxButtons.RetryCancel,
                                            MessageBoxIcon.Exclamation,
                                            MessageBoxDefaultButton.Button1);
-                if (mbb == DialogResult.Cancel)
+                if (result == DialogResult.Cancel)
                     return;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                running = Process.GetProcessesByName("HlpCtntMgr");
             }
 
             if (File.Exists(HelpLibraryManager))
@@ -646,19 +646,19 @@ namespace CustomActions
 
                 string LicenseDir = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Common Files\Dart\" + GetProductLine(ProductName);
 
-                Process[] runing;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                Process[] running;
+                running = Process.GetProcessesByName("HlpCtntMgr");
 
-                while (runing.Length > 0)
+                while (running.Length > 0)
                 {                    
-                    DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                    DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                                "Help Library Manager is running",
                                                MessageBoxButtons.RetryCancel,
                                                MessageBoxIcon.Exclamation,
                                                MessageBoxDefaultButton.Button1);
-                    if (mbb == DialogResult.Cancel)
+                    if (result == DialogResult.Cancel)
                         return;
-                    runing = Process.GetProcessesByName("HlpCtntMgr");
+                    running = Process.GetProcessesByName("HlpCtntMgr");
                 }
 
                 if (File.Exists(HelpLibraryManager))
@@ -696,19 +696,19 @@ namespace CustomActions
 
                 string LicenseDir = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Common Files\Dart\" + GetProductLine(ProductName);
 
-                Process[] runing;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                Process[] running;
+                running = Process.GetProcessesByName("HlpCtntMgr");
 
-                while (runing.Length > 0)
+                while (running.Length > 0)
                 {                    
-                    DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                    DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                                "Help Library Manager is running",
                                                MessageBoxButtons.RetryCancel,
                                                MessageBoxIcon.Exclamation,
                                                MessageBoxDefaultButton.Button1);
-                    if (mbb == DialogResult.Cancel)
+                    if (result == DialogResult.Cancel)
                         return;
-                    runing = Process.GetProcessesByName("HlpCtntMgr");
+                    running = Process.GetProcessesByName("HlpCtntMgr");
                 }
 
                 if (File.Exists(HelpLibraryManager))
@@ -747,19 +747,19 @@ namespace CustomActions
 
                 string LicenseDir = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Common Files\Dart\" + GetProductLine(ProductName);
 
-                Process[] runing;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                Process[] running;
+                running = Process.GetProcessesByName("HlpCtntMgr");
 
-                while (runing.Length > 0)
+                while (running.Length > 0)
                 {                    
-                    DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                    DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                                "Help Library Manager is running",
                                                MessageBoxButtons.RetryCancel,
                                                MessageBoxIcon.Exclamation,
                                                MessageBoxDefaultButton.Button1);
-                    if (mbb == DialogResult.Cancel)
+                    if (result == DialogResult.Cancel)
                         return;
-                    runing = Process.GetProcessesByName("HlpCtntMgr");
+                    running = Process.GetProcessesByName("HlpCtntMgr");
                 }
 
                 if (File.Exists(HelpLibraryManager))
@@ -798,19 +798,19 @@ namespace CustomActions
 
                 string LicenseDir = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Common Files\Dart\" + GetProductLine(ProductName);
 
-                Process[] runing;
-                runing = Process.GetProcessesByName("HlpCtntMgr");
+                Process[] running;
+                running = Process.GetProcessesByName("HlpCtntMgr");
 
-                while (runing.Length > 0)
+                while (running.Length > 0)
                 {                    
-                    DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                    DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                                "Help Library Manager is running",
                                                MessageBoxButtons.RetryCancel,
                                                MessageBoxIcon.Exclamation,
                                                MessageBoxDefaultButton.Button1);
-                    if (mbb == DialogResult.Cancel)
+                    if (result == DialogResult.Cancel)
                         return;
-                    runing = Process.GetProcessesByName("HlpCtntMgr");
+                    running = Process.GetProcessesByName("HlpCtntMgr");
                 }
 
                 if (File.Exists(HelpLibraryManager))
@@ -850,20 +850,20 @@ namespace CustomActions
 
                 string LicenseDir = Environment.GetEnvironmentVariable("PROGRAMFILES") + @"\Common Files\Dart\" + GetProductLine(ProductName);
                 HelpLibraryManager = HelpLibraryManager.Replace(" (x86)", "");
-                Process[] runing;
-                runing = Process.GetProcessesByName("HelpLibManager");
+                Process[] running;
+                running = Process.GetProcessesByName("HelpLibManager");
 
-                while (runing.Length > 0)
+                while (running.Length > 0)
                 {
                     
-                    DialogResult mbb = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
+                    DialogResult result = MessageBox.Show("The Help Library Manager is still running,\r\nthe installation can not continue until\r\nit has stopped. Please let it complete it's\r\ncurrent operation and close it.\r\n",
                                                "Help Library Manager is running",
                                                MessageBoxButtons.RetryCancel,
                                                MessageBoxIcon.Exclamation,
                                                MessageBoxDefaultButton.Button1);
-                    if (mbb == DialogResult.Cancel)
+                    if (result == DialogResult.Cancel)
                         return;
-                    runing = Process.GetProcessesByName("HelpLibManager");
+                    running = Process.GetProcessesByName("HelpLibManager");
                 }
 
                 if (File.Exists(HelpLibraryManager))
@@ -936,8 +936,8 @@ namespace CustomActions
                     ProductVersion = ProductName.Substring(ProductName.LastIndexOf(' ') + 1);
                     ProductVersion = ProductVersion.Remove(ProductVersion.LastIndexOf('.'));
                     ProductName = ProductName.Remove(ProductName.LastIndexOf(' '));
-                    string Commondir = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Dart\" + ProductName + @"\Shortcuts\" + ProductVersion + @"\";
-                    string StartMenuPath = Commondir + "Samples.lnk";
+                    string ShortcutDir = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Dart\" + ProductName + @"\Shortcuts\" + ProductVersion + @"\";
+                    string StartMenuPath = ShortcutDir + "Samples.lnk";
                     ShellLink s = null;
                     if (File.Exists(StartMenuPath))
                     {
